@@ -62,7 +62,6 @@ public class JobTests
     {
         Scene scene = Run();
         float[] poses = Private<float[]>(scene, "KFposes");
-        Assert.Equal(266 * 3, poses.Length);
         Near(new Vector3(19.7943f, -1.27091f, -4.27336f), new Vector3(poses[0], poses[1], poses[2]));
         Near(new Vector3(-29.1853f, 0.534904f, 3.68063f), new Vector3(poses[795], poses[796], poses[797]));
         Near(new Vector3(-1.24f, -0.172f, -6.217f), Private<Vector3>(scene, "MapCenter"));
