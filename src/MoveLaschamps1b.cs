@@ -181,7 +181,7 @@ public class MoveLaschamps1b : MonoBehaviour
 	// transform, then moved by the head child's offset from the rig.
 	positionR = transform.TransformPoint(positionR) + ShiftHead;
 	directionR = transform.TransformDirection(directionR);
-	LineRenderer lr = MyRay.GetComponentInChildren(typeof(LineRenderer)) as LineRenderer;
+	LineRenderer lr = MyRay.GetComponentInChildren(typeof(LineRenderer), true) as LineRenderer;
 	
 	lr.SetPosition(0, positionR);
 	lr.SetPosition(1, positionR + dist * directionR);

@@ -39,15 +39,16 @@ namespace UnityEngine
             return component;
         }
 
-        public Component GetComponentInChildren(Type type)
+        public Component GetComponentInChildren(Type type, bool includeInactive)
         {
+            if (!includeInactive && !activeSelf) { return null; }
             foreach (Component component in components)
             {
                 if (type.IsInstanceOfType(component)) { return component; }
             }
             foreach (Transform child in transform.children)
             {
-                Component found = child.gameObject.GetComponentInChildren(type);
+                Component found = child.gameObject.GetComponentInChildren(type, includeInactive);
                 if (found != null) { return found; }
             }
             return null;

@@ -242,6 +242,8 @@ public class JobTests
         Assert.Equal(to.x, Position(scene.Rig).x);
         Assert.Equal(to.z, Position(scene.Rig).z);
         Assert.False(Private<bool>(scene, "Interpolate"));
+        Step(scene, "");
+        Assert.True(scene.MyRay.activeSelf);
     }
 
     [Fact]
