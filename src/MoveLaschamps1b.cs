@@ -251,19 +251,19 @@ public class MoveLaschamps1b : MonoBehaviour
 	    double s1 = 0;
 	    double s2 = 0;
 
-	    float ov = transform.position.x;
+	    float ox = transform.position.x;
 	    
-	    float om = transform.position.z;
+	    float oz = transform.position.z;
 	    
 	    for(int k = 0; k < NbPoses; k++)
 	    {
 		float xk = KFposes[3*k];
 		float yk = KFposes[3*k+1];
-		float uk = KFposes[3*k+2];
+		float zk = KFposes[3*k+2];
 		
 		// Horizontal distance only: the survey poses are stored as (x, height, z) after Convert,
 		// so the x/z pair is compared with the rig position and y is ignored.
-		float distK = Mathf.Sqrt((ov-xk)*(ov-xk) + (om-uk)*(om-uk));
+		float distK = Mathf.Sqrt((ox-xk)*(ox-xk) + (oz-zk)*(oz-zk));
 		
 		// Weight falls off exponentially with distance over D metres: a pose 4 m away weighs
 		// exp(-1), about 0.37, and one 12 m away about 0.05. Every pose gets a positive weight, so
@@ -276,7 +276,7 @@ public class MoveLaschamps1b : MonoBehaviour
 	    // Height is the weighted mean of pose heights plus the user's shift, so the rig height is
 	    // recomputed every frame and any vertical move elsewhere (teleport, step shift) is
 	    // overwritten while the constraint is on.
-	    Vector3 pos = new Vector3(ov, (float)(s1/s2 + Shift), om);
+	    Vector3 pos = new Vector3(ox, (float)(s1/s2 + Shift), oz);
 	    transform.position = pos;
 	}
 	
